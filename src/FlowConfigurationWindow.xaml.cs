@@ -1,0 +1,356 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Input;
+using System.Windows.Media;
+
+namespace NetworkConfigurator
+{
+    /// <summary>
+    /// Interaction logic for FlowConfigurationWindow.xaml
+    /// </summary>
+    public partial class FlowConfigurationWindow : Window
+    {
+        private int source;
+        private int destination;
+
+        private int graphSize;
+        private int[,] graph;
+        private float[,] costMatrix;
+        List<int> encodedPath;
+        float Throughput;
+
+        MainWindow mainWindow;
+        Flow flow;
+        List<Flow> Flows;
+        Brush borderBrush;
+        Dictionary<string, int> elementEncoding;
+        List<Tuple<int, int>> decodedPath;
+
+
+        private void GetPath()
+        {
+            Dijkstra();
+        }
+
+        /// <summary>
+        /// Shortest path by summed graph weights, skipping any edge whose costMatrix value is below
+        /// the requested Throughput. A zero weight in graph means no edge.
+        /// </summary>
+        private void Dijkstra()
+        {
+            graphSize = graph.GetLength(0);
+
+            float[] dist = new float[graphSize];
+            bool[] sptSet = new bool[graphSize];
+            int[] parent = new int[graphSize];
+
+
+            for (int i = 0; i < graphSize; i++)
+            {
+                // float.MaxValue marks a node not yet reached; a reached node's distance is always
+                // smaller.
+                dist[i] = float.MaxValue;
+                parent[i] = -1;
+                sptSet[i] = false;
+            }
+
+            dist[source] = 0;
+            parent[source] = -1;
+
+            // Only graphSize - 1 nodes need to be settled; the last one has no unsettled
+            // neighbours left to relax.
+            for (int count = 0; count < graphSize - 1; count++)
+            {
+                // Because of the <= test, an unreachable node can still be picked once all
+                // reachable ones are settled; its MaxValue distance then never beats a
+                // neighbour's.
+                int u = MinDistance(dist, sptSet);
+
+                sptSet[u] = true;
+
+                for (int v = 0; v < graphSize; v++)
+                {
+                    if (!sptSet[v] && graph[u, v] > 0 && costMatrix[u, v] >= Throughput && dist[u] + graph[u, v] < dist[v])
+                    {
+                        parent[v] = u;
+                        dist[v] = dist[u] + graph[u, v];
+                    }
+                }
+            }
+
+            // Destination never relaxed, so no route has enough spare capacity at this throughput.
+            if (dist[destination] == float.MaxValue)
+            {
+                encodedPath = null;
+                return;
+            }
+
+
+            encodedPath = new List<int>();
+            // GetPath adds every node after source, so source is added first to give the full
+            // route.
+            encodedPath.Add(source);
+            GetPath(parent, destination);
+        }
+
+        private int MinDistance(float[] dist, bool[] sptSet)
+        {
+            float min = float.MaxValue;
+            int min_index = 0;
+
+            for (int v = 0; v < graphSize; v++)
+            {
+                if (sptSet[v] == false && dist[v] <= min)
+                {
+                    min = dist[v];
+                    min_index = v;
+                }
+            }
+
+            return min_index;
+        }
+
+        private void GetPath(int[] parent, int j)
+        {
+            // The source has parent -1, which ends the recursion; nodes are then added on the way
+            // back out, source side first.
+            if (parent[j] == -1)
+                return;
+
+            GetPath(parent, parent[j]);
+
+            encodedPath.Add(j);
+        }
+
+
+        public FlowConfigurationWindow(List<Flow> Flows, int source, int destination, int[,] graph,
+                                       float[,] costMatrix, Flow comm, Dictionary<string, int> elementEncoding)
+        {
+            InitializeComponent();
+
+            mainWindow = (MainWindow)Application.Current.MainWindow;
+
+            Left = mainWindow.Left + (mainWindow.Width / 2) - (Width / 2);
+            Top = mainWindow.Top + (mainWindow.Height / 2) - (Height / 2);
+
+
+            ProtocolsComboBox.ItemsSource = Flow.ApplicationLayerProtocols;
+
+            if (comm != null)
+            {
+                ThroughputTextBox.Text = comm.Throughput.ToString();
+                ProtocolsComboBox.SelectedIndex = Flow.ApplicationLayerProtocols.IndexOf(comm.Protocol);
+                IsBidirectionalCheckbox.IsChecked = comm.IsBidirectional;
+                flow = comm;
+                RemoveButton.IsEnabled = true;
+            }
+            else
+            {
+                flow = new Flow();
+                IsBidirectionalCheckbox.IsChecked = true;
+                RemoveButton.IsEnabled = false;
+            }
+            SourceTextBox.Text = mainWindow.configurationArea.Source.ControlName;
+            DestinationTextBox.Text = mainWindow.configurationArea.Destination.ControlName;
+
+            this.graph = graph;
+            this.costMatrix = costMatrix;
+            this.source = source;
+            this.destination = destination;
+            this.Flows = Flows;
+            this.elementEncoding = elementEncoding;
+            decodedPath = new List<Tuple<int, int>>();
+
+            borderBrush = ThroughputTextBox.BorderBrush;
+        }
+
+        private void ProtocolsComboBox_DropDownClosed(object sender, EventArgs e)
+        {
+            if (ProtocolsComboBox.SelectedIndex < 0)
+            {
+                ProtocolsBorder.BorderBrush = Brushes.Red;
+                return;
+            }
+
+            flow.Protocol = ProtocolsComboBox.SelectedItem.ToString();
+            ProtocolsBorder.BorderBrush = null;
+        }
+
+        /// <summary>
+        /// Validates, finds a route off the UI thread, then writes the flow and updates link usage
+        /// only if a route exists.
+        /// </summary>
+        private async void Button_Click(object sender, RoutedEventArgs e)
+        {
+            if (!IsFormValid())
+            {
+                return;
+            }
+
+            mainWindow.loadingSpinner.Visibility = Visibility.Visible;
+            mainWindow.IsEnabled = false;
+            IsEnabled = false;
+            mainWindow.MessageTextBlock.Text = "Calculating route...";
+
+            // Dijkstra reads the Throughput field, which TextChanged keeps in step with the text
+            // box.
+            await Task.Run(() => GetPath());
+
+            mainWindow.loadingSpinner.Visibility = Visibility.Hidden;
+            mainWindow.IsEnabled = true;
+            IsEnabled = true;
+
+            if (encodedPath == null)
+            {
+                MessageBox.Show("A path has not been found, try lowering the throughput.");
+                return;
+            }
+
+            for (int i = 0; i < encodedPath.Count; i++)
+            {
+                // Reverse lookup of the element key whose code is this node index; First throws if
+                // no key has that code.
+                string key = elementEncoding.First(x => x.Value == encodedPath[i]).Key;
+                decodedPath.Add(new Tuple<int, int>(int.Parse(key.Split(':')[0]), int.Parse(key.Split(':')[1])));
+            }
+
+            // Saved before the flow is overwritten so only the difference is added to each link; a
+            // new flow starts at 0.
+            float throughputBeforeUpdate = flow.Throughput;
+
+            // A flow with no Source has not been saved yet, so it is filled in completely and
+            // added to the list.
+            if (flow.Source == null)
+            {
+                flow.Protocol = ProtocolsComboBox.SelectedItem.ToString();
+                flow.Source = mainWindow.configurationArea.Source;
+                flow.Destination = mainWindow.configurationArea.Destination;
+                flow.Throughput = float.Parse(ThroughputTextBox.Text);
+                flow.IsBidirectional = IsBidirectionalCheckbox.IsChecked.Value;
+                flow.PathList = decodedPath;
+
+                Flows.Add(flow);
+            }
+            else
+            {
+                flow.Protocol = ProtocolsComboBox.SelectedItem.ToString();
+                flow.Throughput = float.Parse(ThroughputTextBox.Text);
+                flow.IsBidirectional = IsBidirectionalCheckbox.IsChecked.Value;
+                flow.PathList = decodedPath;
+            }
+
+            // Must run after flow.Throughput is set, since it adds the new value minus the old
+            // one.
+            UpdateUsedBandWidth(throughputBeforeUpdate);
+
+            ConfigurationAreaControl.IsChanged = true;
+            DrawPath();
+            Close();
+        }
+
+        private void DrawPath()
+        {
+            List<LinkControl> links = mainWindow.configurationArea.GetLinksPartOfFlow(flow);
+
+            foreach (LinkControl link in links)
+            {
+                link.startLine.Stroke = Brushes.Green;
+                link.endLine.Stroke = Brushes.Green;
+            }
+        }
+
+        private void UpdateUsedBandWidth(float throughputBeforeUpdate)
+        {
+            List<LinkControl> links = mainWindow.configurationArea.GetAllLinks();
+
+            for (int i = 0; i < links.Count; i++)
+            {
+                for (int j = 0; j < decodedPath.Count; j++)
+                {
+                    // A link matches when its start ID and start port equal a path entry; break
+                    // stops a link being counted twice.
+                    if (links[i].IDStart == decodedPath[j].Item1 && links[i].PortIndexStart == decodedPath[j].Item2)
+                    {
+                        // Example: editing a flow from 10 to 25 adds 15 to every matching link.
+                        links[i].UsedBandwidth += flow.Throughput - throughputBeforeUpdate;
+                        break;
+                    }
+                }
+            }
+        }
+
+        private void ThroughputTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        {
+            // Checks the text as it would be after this input; e.Text is appended, so typing in
+            // the middle is checked as if at the end.
+            e.Handled = !(IsValid(ThroughputTextBox.Text + e.Text));
+        }
+
+        private bool IsValid(string text)
+        {
+            float result;
+
+            // Throughput is accepted only above 0 and up to 1000.
+            if (Single.TryParse(text, out result) && result > 0 && result <= 1_000)
+            {
+                return true;
+            }
+
+            return false;
+        }
+
+        private void ThroughputTextBox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            // Empty text is marked red and keeps the last parsed Throughput.
+            if (ThroughputTextBox.Text.Length == 0)
+            {
+                ThroughputTextBox.BorderBrush = Brushes.Red;
+                return;
+            }
+
+            ThroughputTextBox.BorderBrush = borderBrush;
+            Throughput = float.Parse(ThroughputTextBox.Text);
+        }
+
+        private bool IsFormValid()
+        {
+            bool isFormValid = true;
+
+            if (ProtocolsComboBox.SelectedIndex == -1)
+            {
+                ProtocolsBorder.BorderBrush = Brushes.Red;
+                isFormValid = false;
+            }
+
+            if (ThroughputTextBox.Text.Length == 0)
+            {
+                ThroughputTextBox.BorderBrush = Brushes.Red;
+                isFormValid = false;
+            }
+
+            return isFormValid;
+        }
+
+        /// <summary>
+        /// Gives back this flow's throughput on every link of its route before dropping the flow.
+        /// </summary>
+        private void RemoveButton_Click(object sender, RoutedEventArgs e)
+        {
+            List<LinkControl> links = mainWindow.configurationArea.GetLinksPartOfFlow(flow);
+
+            foreach (LinkControl link in links)
+            {
+                link.UsedBandwidth -= flow.Throughput;
+            }
+
+            Flows.Remove(flow);
+
+            Close();
+        }
+    }
+}

@@ -1,0 +1,70 @@
+using System.Windows;
+using System.Windows.Input;
+
+namespace NetworkConfigurator
+{
+    /// <summary>
+    /// Class LinkEditorWindow. Enables link property editing.
+    /// </summary>
+    public partial class LinkEditorWindow : Window
+    {
+        private Window parent;
+
+        /// <summary>
+        /// LinkEditorWindow constructor. Initializes a newly created instance of the LinkEditorWindow class.
+        /// </summary>
+        /// <param name="lc">Link control to edit.</param>
+        /// <param name="parent">Pointer to configuration area.</param>
+        public LinkEditorWindow(LinkControl lc, Window parent)
+        {
+            InitializeComponent();
+
+            // Centres the dialog on the parent using its Width and Height, which must be set
+            // values rather than NaN.
+            this.Left = parent.Left + (parent.Width / 2) - (this.Width / 2);
+            this.Top = parent.Top + (parent.Height / 2) - (this.Height / 2);
+
+            this.parent = parent;
+
+            // Binding straight to the link means edits take effect at once, with no cancel.
+            this.DataContext = lc;
+        }
+
+       
+        /// <summary>
+        /// Handles onlz numbers caracters typed.
+        /// </summary>
+        /// <param name="sender">Textbox.</param>
+        /// <param name="e">Keyboard event args.</param>
+        private void TextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        {
+            // The check runs on the current text plus the new characters, ignoring the caret
+            // position and any selection that would be replaced.
+            e.Handled = !IsValid((sender as System.Windows.Controls.TextBox).Text + e.Text);
+        }
+
+        /// <summary>
+        /// Checks text validity.
+        /// </summary>
+        /// <param name="str">Input text.</param>
+        /// <returns>True, if str is valid; otherwise, false.</returns>
+        public static bool IsValid(string str)
+        {
+            float temp;
+
+            if (float.TryParse(str, out temp))
+            {
+                // Only the upper limit is checked here; zero passes although it is below
+                // BandwidthLowerLimit.
+                if ((temp >= 0.0f && temp <= LinkControl.BandwidthUpperLimit) == true)
+                {
+                    return true;
+                }
+
+                return false;
+            }
+
+            return false;
+        }
+    }
+}
