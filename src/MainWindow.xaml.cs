@@ -3,6 +3,7 @@ using NetworkConfigurator.Converters;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Net.Http;
 using System.Text;
@@ -75,6 +76,18 @@ namespace NetworkConfigurator
 
             // Initialise ID generation assistant.
             IDGenerator.FreeAll();
+
+            configurationArea.DrawingArea.SizeChanged += DrawingArea_SizeChanged;
+        }
+
+        /// <summary>
+        /// The size boxes follow the canvas, which RearrangeArea, TrimExtraSpace and the imports
+        /// resize by themselves; WriteConfiguration saves the boxes' text.
+        /// </summary>
+        private void DrawingArea_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            configAreaWidth.Text = configurationArea.DrawingArea.Width.ToString();
+            configAreaHeight.Text = configurationArea.DrawingArea.Height.ToString();
         }
 
         private void OpenCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
@@ -251,6 +264,114 @@ namespace NetworkConfigurator
                             break;
                     }
                 }
+
+                // The links are built inside the try block, so a link that names a node the
+                // import did not draw is reported like any other error in the file.
+                for (int i = 0; i < links.Count; i++)
+                {
+                    String[] l = links[i].Split(':');
+                    String[] ints1 = l[0].Split('-');
+                    String[] ints2 = l[1].Split('-');
+
+                    LinkControl lc = new LinkControl()
+                    {
+                        LinkName = "LINK " + i,
+                        IDStart = myAppIDEncoding[ints1[0]],
+                        PortIndexStart = int.Parse(ints1[1].Substring(3)) - 1,
+                        Bandwidth = 100,
+                        UsedBandwidth = 0,
+                        IsStartConnected = true,
+                        IsEndConnected = true
+                    };
+
+                    // ints2 is never used. The end endpoint is parsed again into ints1 from l[1].
+                    ints1 = l[1].Split('-');
+
+                    lc.IDEnd = myAppIDEncoding[ints1[0]];
+                    lc.PortIndexEnd = int.Parse(ints1[1].Substring(3)) - 1;
+
+                    Binding startBind;
+                    ToolboxControl tc = FindToolboxControlByID(lc.IDStart);
+
+                    startBind = new Binding()
+                    {
+                        Source = tc,
+                        Path = new PropertyPath(Canvas.LeftProperty),
+                        Mode = BindingMode.TwoWay,
+                        Converter = new OffsetConverter(),
+                        ConverterParameter = tc.Width / 2
+                    };
+                    lc.start.SetBinding(Canvas.LeftProperty, startBind);
+
+                    startBind = new Binding()
+                    {
+                        Source = tc,
+                        Path = new PropertyPath(Canvas.TopProperty),
+                        Mode = BindingMode.TwoWay,
+                        Converter = new OffsetConverter(),
+                        ConverterParameter = tc.Height / 2
+                    };
+                    lc.start.SetBinding(Canvas.TopProperty, startBind);
+
+                    // Dispatch is on the runtime type name. A subclass or renamed class would match no
+                    // case and would never record the link.
+                    switch (tc.GetType().Name)
+                    {
+                        case "PC":
+                            (tc as PC).InterfaceCard.PluggedLink = lc;
+                            // A PC's single card is port 0, whatever ethN the host used.
+                            lc.PortIndexStart = 0;
+                            break;
+                        case "Switch":
+                            Switch sw = (tc as Switch);
+                            (tc as Switch).NumberOfOccupiedPorts++;
+                            sw.PortsList[lc.PortIndexStart] = lc;
+                            break;
+                        case "Router":
+                            (tc as Router).InterfaceCards[lc.PortIndexStart].PluggedLink = lc;
+                            break;
+                    }
+
+                    tc = FindToolboxControlByID(lc.IDEnd);
+
+                    startBind = new Binding()
+                    {
+                        Source = tc,
+                        Path = new PropertyPath(Canvas.LeftProperty),
+                        Mode = BindingMode.TwoWay,
+                        Converter = new OffsetConverter(),
+                        ConverterParameter = tc.Width / 2
+                    };
+                    lc.end.SetBinding(Canvas.LeftProperty, startBind);
+
+                    startBind = new Binding()
+                    {
+                        Source = tc,
+                        Path = new PropertyPath(Canvas.TopProperty),
+                        Mode = BindingMode.TwoWay,
+                        Converter = new OffsetConverter(),
+                        ConverterParameter = tc.Height / 2
+                    };
+                    lc.end.SetBinding(Canvas.TopProperty, startBind);
+
+                    switch (tc.GetType().Name)
+                    {
+                        case "PC":
+                            (tc as PC).InterfaceCard.PluggedLink = lc;
+                            lc.PortIndexEnd = 0;
+                            break;
+                        case "Switch":
+                            (tc as Switch).NumberOfOccupiedPorts++;
+                            (tc as Switch).PortsList[lc.PortIndexEnd] = lc;
+                            break;
+                        case "Router":
+                            (tc as Router).InterfaceCards[lc.PortIndexEnd].PluggedLink = lc;
+                            break;
+                    }
+
+                    configurationArea.DrawingArea.Children.Add(lc);
+                    LinkControl.SetMyOffset(lc);
+                }
             }
             catch (IOException e)
             {
@@ -267,111 +388,6 @@ namespace NetworkConfigurator
                     sr.Close();
                 }
             }
-
-            // Links are built after the reader is closed and outside the try block. An exception
-            // thrown here, such as an unknown name or a bad port number, is not caught by this
-            // method.
-            for (int i = 0; i < links.Count; i++)
-            {
-                String[] l = links[i].Split(':');
-                String[] ints1 = l[0].Split('-');
-                String[] ints2 = l[1].Split('-');
-
-                LinkControl lc = new LinkControl()
-                {
-                    LinkName = "LINK " + i,
-                    IDStart = myAppIDEncoding[ints1[0]],
-                    PortIndexStart = int.Parse(ints1[1].Substring(3)) - 1,
-                    Bandwidth = 100,
-                    UsedBandwidth = 0,
-                    IsStartConnected = true,
-                    IsEndConnected = true
-                };
-
-                // ints2 is never used. The end endpoint is parsed again into ints1 from l[1].
-                ints1 = l[1].Split('-');
-
-                lc.IDEnd = myAppIDEncoding[ints1[0]];
-                lc.PortIndexEnd = int.Parse(ints1[1].Substring(3)) - 1;
-
-                Binding startBind;
-                ToolboxControl tc = FindToolboxControlByID(lc.IDStart);
-
-                startBind = new Binding()
-                {
-                    Source = tc,
-                    Path = new PropertyPath(Canvas.LeftProperty),
-                    Mode = BindingMode.TwoWay,
-                    Converter = new OffsetConverter(),
-                    ConverterParameter = tc.Width / 2
-                };
-                lc.start.SetBinding(Canvas.LeftProperty, startBind);
-
-                startBind = new Binding()
-                {
-                    Source = tc,
-                    Path = new PropertyPath(Canvas.TopProperty),
-                    Mode = BindingMode.TwoWay,
-                    Converter = new OffsetConverter(),
-                    ConverterParameter = tc.Height / 2
-                };
-                lc.start.SetBinding(Canvas.TopProperty, startBind);
-
-                // Dispatch is on the runtime type name. A subclass or renamed class would match no
-                // case and would never record the link.
-                switch (tc.GetType().Name)
-                {
-                    case "PC":
-                        (tc as PC).InterfaceCard.PluggedLink = lc;
-                        break;
-                    case "Switch":
-                        Switch sw = (tc as Switch);
-                        (tc as Switch).NumberOfOccupiedPorts++;
-                        sw.PortsList[lc.PortIndexStart] = lc;
-                        break;
-                    case "Router":
-                        (tc as Router).InterfaceCards[lc.PortIndexStart].PluggedLink = lc;
-                        break;
-                }
-
-                tc = FindToolboxControlByID(lc.IDEnd);
-
-                startBind = new Binding()
-                {
-                    Source = tc,
-                    Path = new PropertyPath(Canvas.LeftProperty),
-                    Mode = BindingMode.TwoWay,
-                    Converter = new OffsetConverter(),
-                    ConverterParameter = tc.Width / 2
-                };
-                lc.end.SetBinding(Canvas.LeftProperty, startBind);
-
-                startBind = new Binding()
-                {
-                    Source = tc,
-                    Path = new PropertyPath(Canvas.TopProperty),
-                    Mode = BindingMode.TwoWay,
-                    Converter = new OffsetConverter(),
-                    ConverterParameter = tc.Height / 2
-                };
-                lc.end.SetBinding(Canvas.TopProperty, startBind);
-
-                switch (tc.GetType().Name)
-                {
-                    case "PC":
-                        (tc as PC).InterfaceCard.PluggedLink = lc;
-                        break;
-                    case "Switch":
-                        (tc as Switch).PortsList[lc.PortIndexEnd] = lc;
-                        break;
-                    case "Router":
-                        (tc as Router).InterfaceCards[lc.PortIndexEnd].PluggedLink = lc;
-                        break;
-                }
-
-                configurationArea.DrawingArea.Children.Add(lc);
-                LinkControl.SetMyOffset(lc);
-            }
         }
 
         /*Sirul trecut ca parametru deriva din sirul <HOST_INDEX>-eth0 
@@ -381,7 +397,7 @@ namespace NetworkConfigurator
         {
             // The first two characters of the name are dropped and the rest is read as a string of
             // decimal digits. Pairs are taken from the right, so "CS123" gives
-            // "00:00:00:00:00:01:23".
+            // "00:00:00:00:00:00:01:23".
             StringBuilder numbers = new StringBuilder(name.Substring(2));
             StringBuilder stringBuilder = new StringBuilder();
 
@@ -415,7 +431,7 @@ namespace NetworkConfigurator
             }
             else if (numbers.Length > 0)
             {
-                stringBuilder.Insert(0, "0" + numbers.Remove(numbers.Length - 1, 1));
+                stringBuilder.Insert(0, "0" + numbers[numbers.Length - 1]);
             }
             else
             {
@@ -744,9 +760,8 @@ namespace NetworkConfigurator
             else
             {
                 WriteConfiguration(lastSaveLocation);
+                ConfigurationAreaControl.IsChanged = false;
             }
-            // IsChanged is cleared even when the Save As dialog was cancelled.
-            ConfigurationAreaControl.IsChanged = false;
         }
 
         private void NewCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
@@ -850,9 +865,9 @@ namespace NetworkConfigurator
             writer.WriteStartElement("Configuration");
             writer.WriteElementString("ConfigurationAreaWidth", configAreaWidth.Text);
             writer.WriteElementString("ConfigurationAreaHeight", configAreaHeight.Text);
-            // "F" uses the current culture, so the decimal separator can be a comma. That number
-            // must then be read back under the same culture's rules.
-            writer.WriteElementString("ZoomScale", uiScaleSlider.Value.ToString("F"));
+            // Numbers are written with the invariant culture, the only form XmlSerializer reads
+            // back.
+            writer.WriteElementString("ZoomScale", uiScaleSlider.Value.ToString("F", CultureInfo.InvariantCulture));
             var elements = configurationArea.DrawingArea.Children;
 
             // ToolBoxControls
@@ -868,8 +883,8 @@ namespace NetworkConfigurator
                     writer.WriteElementString("ID", pc.ID.ToString());
                     writer.WriteElementString("ControlName", pc.ControlName);
                     writer.WriteElementString("ImageSource", pc.ImageSource);
-                    writer.WriteElementString("CanvasLeft", Canvas.GetLeft(pc).ToString("F"));
-                    writer.WriteElementString("CanvasTop", Canvas.GetTop(pc).ToString("F"));
+                    writer.WriteElementString("CanvasLeft", Canvas.GetLeft(pc).ToString("F", CultureInfo.InvariantCulture));
+                    writer.WriteElementString("CanvasTop", Canvas.GetTop(pc).ToString("F", CultureInfo.InvariantCulture));
                     writer.WriteStartElement("NetworkInterfaceCard");
                     writer.WriteElementString("Index", pc.InterfaceCard.Index.ToString());
                     writer.WriteElementString("IPAddress", pc.InterfaceCard.IPAddress);
@@ -892,8 +907,8 @@ namespace NetworkConfigurator
                     writer.WriteElementString("ControlName", sw.ControlName);
                     writer.WriteElementString("ImageSource", sw.ImageSource);
                     writer.WriteElementString("MininetID", sw.MininetID);
-                    writer.WriteElementString("CanvasLeft", Canvas.GetLeft(sw).ToString("F"));
-                    writer.WriteElementString("CanvasTop", Canvas.GetTop(sw).ToString("F"));
+                    writer.WriteElementString("CanvasLeft", Canvas.GetLeft(sw).ToString("F", CultureInfo.InvariantCulture));
+                    writer.WriteElementString("CanvasTop", Canvas.GetTop(sw).ToString("F", CultureInfo.InvariantCulture));
                     writer.WriteElementString("NumberOfPorts", sw.NumberOfPorts.ToString());
                     writer.WriteElementString("NumberOfOccupiedPorts", sw.NumberOfOccupiedPorts.ToString());
                     writer.WriteEndElement();
@@ -912,8 +927,8 @@ namespace NetworkConfigurator
                     writer.WriteElementString("ID", router.ID.ToString());
                     writer.WriteElementString("ControlName", router.ControlName);
                     writer.WriteElementString("ImageSource", router.ImageSource);
-                    writer.WriteElementString("CanvasLeft", Canvas.GetLeft(router).ToString("F"));
-                    writer.WriteElementString("CanvasTop", Canvas.GetTop(router).ToString("F"));
+                    writer.WriteElementString("CanvasLeft", Canvas.GetLeft(router).ToString("F", CultureInfo.InvariantCulture));
+                    writer.WriteElementString("CanvasTop", Canvas.GetTop(router).ToString("F", CultureInfo.InvariantCulture));
                     writer.WriteStartElement("NetworkInterfaceCards");
                     foreach (NetworkInterfaceCard nic in router.InterfaceCards)
                     {
@@ -945,12 +960,12 @@ namespace NetworkConfigurator
                     writer.WriteElementString("IDEnd", linkControl.IDEnd.ToString());
                     writer.WriteElementString("PortIndexStart", linkControl.PortIndexStart.ToString());
                     writer.WriteElementString("PortIndexEnd", linkControl.PortIndexEnd.ToString());
-                    writer.WriteElementString("Bandwidth", linkControl.Bandwidth.ToString("F"));
-                    writer.WriteElementString("UsedBandwidth", linkControl.UsedBandwidth.ToString("F"));
-                    writer.WriteElementString("StartCanvasLeft", Canvas.GetLeft(linkControl.start).ToString("F"));
-                    writer.WriteElementString("StartCanvasTop", Canvas.GetTop(linkControl.start).ToString("F"));
-                    writer.WriteElementString("EndCanvasLeft", Canvas.GetLeft(linkControl.end).ToString("F"));
-                    writer.WriteElementString("EndCanvasTop", Canvas.GetTop(linkControl.end).ToString("F"));
+                    writer.WriteElementString("Bandwidth", linkControl.Bandwidth.ToString("F", CultureInfo.InvariantCulture));
+                    writer.WriteElementString("UsedBandwidth", linkControl.UsedBandwidth.ToString("F", CultureInfo.InvariantCulture));
+                    writer.WriteElementString("StartCanvasLeft", Canvas.GetLeft(linkControl.start).ToString("F", CultureInfo.InvariantCulture));
+                    writer.WriteElementString("StartCanvasTop", Canvas.GetTop(linkControl.start).ToString("F", CultureInfo.InvariantCulture));
+                    writer.WriteElementString("EndCanvasLeft", Canvas.GetLeft(linkControl.end).ToString("F", CultureInfo.InvariantCulture));
+                    writer.WriteElementString("EndCanvasTop", Canvas.GetTop(linkControl.end).ToString("F", CultureInfo.InvariantCulture));
                     // Booleans are written in lower case, the form that XmlSerializer expects for
                     // bool values.
                     writer.WriteElementString("IsStartConnected", linkControl.IsStartConnected.ToString().ToLower());
@@ -971,7 +986,7 @@ namespace NetworkConfigurator
                 // partway through and leaves the file incomplete.
                 writer.WriteElementString("SourceID", flow.Source.ID.ToString());
                 writer.WriteElementString("DestinationID", flow.Destination.ID.ToString());
-                writer.WriteElementString("Throughput", flow.Throughput.ToString());
+                writer.WriteElementString("Throughput", flow.Throughput.ToString(CultureInfo.InvariantCulture));
                 writer.WriteElementString("IsBidirectional", flow.IsBidirectional.ToString());
                 // Path
                 writer.WriteStartElement("Path");
@@ -1032,9 +1047,9 @@ namespace NetworkConfigurator
         private void ValidateConfigurationAreaWidth(TextBox t)
         {
             short newWidth;
-            // Int16 limits entered sizes to 32767. A negative value parses successfully and takes
-            // the shrink path.
-            if (Int16.TryParse(t.Text, out newWidth) == true)
+            // Int16 limits entered sizes to 32767. A negative value is refused like text that is
+            // no number.
+            if (Int16.TryParse(t.Text, out newWidth) == true && newWidth >= 0)
             {
                 // When shrinking, half the difference is removed from each side. IsValidSize
                 // checks that nothing would fall off, and on success it also shifts the content
@@ -1107,7 +1122,7 @@ namespace NetworkConfigurator
         {
             short newHeight;
 
-            if (Int16.TryParse(t.Text, out newHeight) == true)
+            if (Int16.TryParse(t.Text, out newHeight) == true && newHeight >= 0)
             {
                 // Same rules as width. Height changes shift content vertically by half the
                 // difference.

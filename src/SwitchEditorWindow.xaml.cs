@@ -93,13 +93,8 @@ namespace NetworkConfigurator
                 }
                 else
                 {
-                    // Shrinking removes the slot at n-1 on each pass until the count equals n.
-                    // This pulls out slots from inside the kept range rather than only from the
-                    // end.
-                    while (n < sw.PortsList.Count)
-                    {
-                        sw.PortsList.RemoveAt(n-1);
-                    }
+                    // Shrinking drops the slots from n to the end, so the kept ports stay in place.
+                    sw.PortsList.RemoveRange(n, sw.PortsList.Count - n);
                 }
             }
             // NumberOfPorts is set even when n equals the occupied count, in which case PortsList
