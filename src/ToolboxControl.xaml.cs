@@ -198,7 +198,7 @@ namespace NetworkConfigurator
                 ConfigurationAreaControl.IsChanged = true;
             }
         }
-        protected bool AreAllNICsOccupied(ObservableCollection<NetworkInterfaceCard> interfaceCards)
+        public static bool AreAllNICsOccupied(ObservableCollection<NetworkInterfaceCard> interfaceCards)
         {
             foreach (NetworkInterfaceCard nic in interfaceCards)
             {

@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
@@ -19,14 +19,8 @@ namespace NetworkConfigurator.Converters
         {
             if ((string)parameter == "OccupiedNICs")
             {
-                foreach (NetworkInterfaceCard nic in (IEnumerable<NetworkInterfaceCard>)value)
-                {
-                    if (nic.PluggedLink == null)
-                    {
-                        return Visibility.Visible;
-                    }
-                }
-                return Visibility.Collapsed;
+                bool allOccupied = ToolboxControl.AreAllNICsOccupied((ObservableCollection<NetworkInterfaceCard>)value);
+                return allOccupied ? Visibility.Collapsed : Visibility.Visible;
             }
             return Visibility.Visible;
         }
