@@ -26,8 +26,21 @@ namespace NetworkConfigurator
 
             this.parent = parent;
 
-            // Binding straight to the link means edits take effect at once, with no cancel.
+            // Binding straight to the link means the name takes effect at once and the bandwidth
+            // when the window closes, with no cancel.
             this.DataContext = lc;
+        }
+
+        /// <summary>
+        /// Writes the bandwidth to the link. Its binding updates on LostFocus, which closing the
+        /// window does not raise; updating on PropertyChanged would drop a decimal point as soon
+        /// as it is typed, since "1." reads back as "1".
+        /// </summary>
+        /// <param name="sender">Window.</param>
+        /// <param name="e">Cancel event args.</param>
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            BandwidthTextBox.GetBindingExpression(System.Windows.Controls.TextBox.TextProperty).UpdateSource();
         }
 
        

@@ -100,6 +100,8 @@ namespace NetworkConfigurator
             // NumberOfPorts is set even when n equals the occupied count, in which case PortsList
             // is not resized.
             sw.NumberOfPorts = n;
+            // IsFormValid has already checked the ID against mininetIDRegEx.
+            sw.MininetID = MininetIDTextbox.Text;
 
 
 

@@ -298,7 +298,7 @@ namespace NetworkConfigurator
 
         private async void ToolboxControl_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            if (e.ChangedButton == MouseButton.Left && ControlNameTextBlock.IsMouseOver == false)
+            if (e.ChangedButton == MouseButton.Left && ControlNameTextBlock.IsMouseOver == false && ControlNameTextBox.IsMouseOver == false)
             {   
 
                 var target = sender as Border;
