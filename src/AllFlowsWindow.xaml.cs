@@ -35,6 +35,7 @@ namespace NetworkConfigurator
             }
 
             Flows.Remove(flow);
+            ConfigurationAreaControl.IsChanged = true;
 
             // The list is a plain List with no change notification, so the source is reset to make
             // the control rebuild its items.

@@ -349,6 +349,7 @@ namespace NetworkConfigurator
             }
 
             Flows.Remove(flow);
+            ConfigurationAreaControl.IsChanged = true;
 
             Close();
         }

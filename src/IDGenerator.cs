@@ -47,6 +47,15 @@ namespace NetworkConfigurator
         }
 
         /// <summary>
+        /// Marks ID corresponding to i parameter as taken.
+        /// </summary>
+        /// <param name="i">ID to be taken.</param>
+        public static void TakeID(int i)
+        {
+            IDs[i] = true;
+        }
+
+        /// <summary>
         /// Frees all IDs.
         /// </summary>
         public static void FreeAll()

@@ -579,6 +579,7 @@ namespace NetworkConfigurator
             // Parallel offsets are rebalanced while this link is still in the drawing area.
             RearrageLinks();
             mainWindow.configurationArea.DrawingArea.Children.Remove(this);
+            ConfigurationAreaControl.IsChanged = true;
         }
 
         /// <summary>
@@ -593,6 +594,7 @@ namespace NetworkConfigurator
             LinkEditorWindow let = new LinkEditorWindow(this, window);
 
             let.ShowDialog();
+            ConfigurationAreaControl.IsChanged = true;
         }
 
         /// <summary>
@@ -645,6 +647,7 @@ namespace NetworkConfigurator
         {
             LinkNameTextBlock.Visibility = Visibility.Visible;
             LinkNameTextBox.Visibility = Visibility.Hidden;
+            ConfigurationAreaControl.IsChanged = true;
 
             // A name left empty on losing focus falls back to the name it had before editing.
             if (LinkNameTextBox.Text == "")

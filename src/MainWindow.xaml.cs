@@ -172,6 +172,7 @@ namespace NetworkConfigurator
                     // canvas rather than the previous design.
                     Reset();
                     ReadMininetConfiguration(dialog.FileName);
+                    ConfigurationAreaControl.IsChanged = true;
                 }
                 catch (InvalidOperationException inv)
                 {
@@ -533,6 +534,13 @@ namespace NetworkConfigurator
                         Canvas.SetTop(newRouter, router.CanvasTop);
                         configurationArea.DrawingArea.Children.Add(newRouter);
                     }
+                    // The constructors above took IDs of their own; the generator now holds the
+                    // loaded IDs instead, so a device dropped later gets a free one.
+                    IDGenerator.FreeAll();
+                    foreach (ToolboxControl control in configurationArea.DrawingArea.Children)
+                    {
+                        IDGenerator.TakeID(control.ID);
+                    }
                     // Create control link models.
                     foreach (LinkControlObject link in configuration.LinkControls.LinkControlsList)
                     {
@@ -658,6 +666,8 @@ namespace NetworkConfigurator
                             PathList = path
                         });
                     }
+                    // Save writes back to the opened file.
+                    lastSaveLocation = dialog.FileName;
                 }
                 catch (InvalidOperationException inv)
                 {

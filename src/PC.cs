@@ -43,6 +43,7 @@ namespace NetworkConfigurator
 
             PCEditorWindow pced = new PCEditorWindow(this, mw);
             pced.ShowDialog();
+            ConfigurationAreaControl.IsChanged = true;
         }
 
         protected override void OnDrop(DragEventArgs e)

@@ -48,6 +48,7 @@ namespace NetworkConfigurator
 
             RouterEditorWindow reW = new RouterEditorWindow(this, mw);
             reW.ShowDialog();
+            ConfigurationAreaControl.IsChanged = true;
         }
 
         protected override void OnDrop(DragEventArgs e)

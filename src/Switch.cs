@@ -51,6 +51,7 @@ namespace NetworkConfigurator
 
             SwitchEditorWindow sew = new SwitchEditorWindow(this, mw);
             sew.ShowDialog();
+            ConfigurationAreaControl.IsChanged = true;
         }
 
         protected override void OnDrop(DragEventArgs e)

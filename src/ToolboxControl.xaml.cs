@@ -287,6 +287,7 @@ namespace NetworkConfigurator
             // IDStart or IDEnd has already been reset to -1 above.
             IDGenerator.FreeID(tc.ID);
             elements.Remove(tc);
+            ConfigurationAreaControl.IsChanged = true;
         }
         private bool IsPartOfFlow(List<Flow> flows)
         {
@@ -372,6 +373,7 @@ namespace NetworkConfigurator
         {
             ControlNameTextBlock.Visibility = Visibility.Visible;
             ControlNameTextBox.Visibility = Visibility.Collapsed;
+            ConfigurationAreaControl.IsChanged = true;
             // Blank names are rejected on leaving the box by restoring the name saved when editing
             // began.
             if (ControlNameTextBox.Text == "") 
