@@ -219,34 +219,31 @@ namespace NetworkConfigurator
                 decodedPath.Add(new Tuple<int, int>(int.Parse(key.Split(':')[0]), int.Parse(key.Split(':')[1])));
             }
 
-            // Saved before the flow is overwritten so only the difference is added to each link; a
-            // new flow starts at 0.
-            float throughputBeforeUpdate = flow.Throughput;
-
-            // A flow with no Source has not been saved yet, so it is filled in completely and
-            // added to the list.
+            // A flow with no Source has not been saved yet, so it is added to the list. A saved
+            // flow first gives its old throughput back on the links of its old route, as removing
+            // it does, since the new route may differ.
             if (flow.Source == null)
             {
-                flow.Protocol = ProtocolsComboBox.SelectedItem.ToString();
-                flow.Source = mainWindow.configurationArea.Source;
-                flow.Destination = mainWindow.configurationArea.Destination;
-                flow.Throughput = float.Parse(ThroughputTextBox.Text);
-                flow.IsBidirectional = IsBidirectionalCheckbox.IsChecked.Value;
-                flow.PathList = decodedPath;
-
                 Flows.Add(flow);
             }
             else
             {
-                flow.Protocol = ProtocolsComboBox.SelectedItem.ToString();
-                flow.Throughput = float.Parse(ThroughputTextBox.Text);
-                flow.IsBidirectional = IsBidirectionalCheckbox.IsChecked.Value;
-                flow.PathList = decodedPath;
+                foreach (LinkControl link in mainWindow.configurationArea.GetLinksPartOfFlow(flow))
+                {
+                    link.UsedBandwidth -= flow.Throughput;
+                }
             }
 
-            // Must run after flow.Throughput is set, since it adds the new value minus the old
-            // one.
-            UpdateUsedBandWidth(throughputBeforeUpdate);
+            // Source and Destination follow the selection, which the path starts from.
+            flow.Protocol = ProtocolsComboBox.SelectedItem.ToString();
+            flow.Source = mainWindow.configurationArea.Source;
+            flow.Destination = mainWindow.configurationArea.Destination;
+            flow.Throughput = float.Parse(ThroughputTextBox.Text);
+            flow.IsBidirectional = IsBidirectionalCheckbox.IsChecked.Value;
+            flow.PathList = decodedPath;
+
+            // Must run after flow.Throughput is set, since it adds the new value.
+            UpdateUsedBandWidth();
 
             ConfigurationAreaControl.IsChanged = true;
             DrawPath();
@@ -264,7 +261,7 @@ namespace NetworkConfigurator
             }
         }
 
-        private void UpdateUsedBandWidth(float throughputBeforeUpdate)
+        private void UpdateUsedBandWidth()
         {
             List<LinkControl> links = mainWindow.configurationArea.GetAllLinks();
 
@@ -276,8 +273,8 @@ namespace NetworkConfigurator
                     // stops a link being counted twice.
                     if (links[i].IDStart == decodedPath[j].Item1 && links[i].PortIndexStart == decodedPath[j].Item2)
                     {
-                        // Example: editing a flow from 10 to 25 adds 15 to every matching link.
-                        links[i].UsedBandwidth += flow.Throughput - throughputBeforeUpdate;
+                        // Example: a flow of 25 adds 25 to every matching link of its route.
+                        links[i].UsedBandwidth += flow.Throughput;
                         break;
                     }
                 }
