@@ -386,22 +386,23 @@ namespace NetworkConfigurator
 			{
 				// The Left and Top reads are cast to double. A child whose Canvas.Left or Top was
 				// never set reads as NaN, and every comparison with NaN is false, so such an
-				// element affects none of the four distances.
+				// element affects none of the four distances. The right and bottom distances are
+				// taken from the element's far edge, so they leave out its own size.
 				if (distLeft > (double)el.GetValue(Canvas.LeftProperty))
 				{
 					distLeft = (double)el.GetValue(Canvas.LeftProperty);
 				}
-				if (distRight > DrawingArea.Width - (double)el.GetValue(Canvas.LeftProperty))
+				if (distRight > DrawingArea.Width - (double)el.GetValue(Canvas.LeftProperty) - el.RenderSize.Width)
 				{
-					distRight = DrawingArea.Width - (double)el.GetValue(Canvas.LeftProperty);
+					distRight = DrawingArea.Width - (double)el.GetValue(Canvas.LeftProperty) - el.RenderSize.Width;
 				}
 				if (distTop > (double)el.GetValue(Canvas.TopProperty))
 				{
 					distTop = (double)el.GetValue(Canvas.TopProperty);
 				}
-				if (distBottom > DrawingArea.Height - (double)el.GetValue(Canvas.TopProperty))
+				if (distBottom > DrawingArea.Height - (double)el.GetValue(Canvas.TopProperty) - el.RenderSize.Height)
 				{
-					distBottom = DrawingArea.Height - (double)el.GetValue(Canvas.TopProperty);
+					distBottom = DrawingArea.Height - (double)el.GetValue(Canvas.TopProperty) - el.RenderSize.Height;
 				}
 			}
 			// 600 is above IncreaseSize plus DistanceToBorder, which is 560. After 500 is removed,
