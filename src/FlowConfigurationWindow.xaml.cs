@@ -132,6 +132,8 @@ namespace NetworkConfigurator
                                        float[,] costMatrix, Flow comm, Dictionary<string, int> elementEncoding)
         {
             InitializeComponent();
+            // Kept before the throughput text is set, since TextChanged restores this brush.
+            borderBrush = ThroughputTextBox.BorderBrush;
 
             mainWindow = (MainWindow)Application.Current.MainWindow;
 
@@ -165,8 +167,6 @@ namespace NetworkConfigurator
             this.Flows = Flows;
             this.elementEncoding = elementEncoding;
             decodedPath = new List<Tuple<int, int>>();
-
-            borderBrush = ThroughputTextBox.BorderBrush;
         }
 
         private void ProtocolsComboBox_DropDownClosed(object sender, EventArgs e)
@@ -177,7 +177,11 @@ namespace NetworkConfigurator
                 return;
             }
 
-            flow.Protocol = ProtocolsComboBox.SelectedItem.ToString();
+            // A saved flow keeps its protocol until Save, where Button_Click writes it.
+            if (flow.Source == null)
+            {
+                flow.Protocol = ProtocolsComboBox.SelectedItem.ToString();
+            }
             ProtocolsBorder.BorderBrush = null;
         }
 
@@ -283,9 +287,9 @@ namespace NetworkConfigurator
 
         private void ThroughputTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // Checks the text as it would be after this input; e.Text is appended, so typing in
-            // the middle is checked as if at the end.
-            e.Handled = !(IsValid(ThroughputTextBox.Text + e.Text));
+            // Checks the text as it would be after this input: e.Text replaces the selection, or
+            // goes in at the caret.
+            e.Handled = !(IsValid(ThroughputTextBox.Text.Remove(ThroughputTextBox.SelectionStart, ThroughputTextBox.SelectionLength).Insert(ThroughputTextBox.SelectionStart, e.Text)));
         }
 
         private bool IsValid(string text)
@@ -303,8 +307,9 @@ namespace NetworkConfigurator
 
         private void ThroughputTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Empty text is marked red and keeps the last parsed Throughput.
-            if (ThroughputTextBox.Text.Length == 0)
+            // Text that IsValid refuses, such as an empty box or pasted letters, is marked red and
+            // keeps the last parsed Throughput.
+            if (!IsValid(ThroughputTextBox.Text))
             {
                 ThroughputTextBox.BorderBrush = Brushes.Red;
                 return;
@@ -324,7 +329,7 @@ namespace NetworkConfigurator
                 isFormValid = false;
             }
 
-            if (ThroughputTextBox.Text.Length == 0)
+            if (!IsValid(ThroughputTextBox.Text))
             {
                 ThroughputTextBox.BorderBrush = Brushes.Red;
                 isFormValid = false;
