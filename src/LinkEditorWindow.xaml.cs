@@ -51,9 +51,10 @@ namespace NetworkConfigurator
         /// <param name="e">Keyboard event args.</param>
         private void TextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // The check runs on the current text plus the new characters, ignoring the caret
-            // position and any selection that would be replaced.
-            e.Handled = !IsValid((sender as System.Windows.Controls.TextBox).Text + e.Text);
+            // The check runs on the text as it would be: the new characters replace the
+            // selection, or go in at the caret.
+            System.Windows.Controls.TextBox textBox = sender as System.Windows.Controls.TextBox;
+            e.Handled = !IsValid(textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, e.Text));
         }
 
         /// <summary>

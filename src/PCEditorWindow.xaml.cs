@@ -12,8 +12,7 @@ namespace NetworkConfigurator
     public partial class PCEditorWindow : Window
     {
         /// <summary>
-        /// One flag serves every field, so the most recently edited field alone decides whether
-        /// closing is allowed.
+        /// One flag serves every field; closing sets it again from all of them.
         /// </summary>
         private bool IsFormValid = true;
         private Window parent;
@@ -94,7 +93,8 @@ namespace NetworkConfigurator
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            // Closing is refused while the last edited field is invalid.
+            // Closing is refused while any field is invalid, not only the last edited one.
+            IsFormValid = NameTextbox.Text.Length > 0 && IsValid(IPAddressTextbox.Text, NetworkInterfaceCard.IPAddressRegex) && IsValid(MACAddressTextbox.Text, NetworkInterfaceCard.MACAddressRegex);
             if (!IsFormValid)
             {
                 e.Cancel = true;

@@ -30,9 +30,10 @@ namespace NetworkConfigurator
 
         private void NumberOfNICsTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // Checks the current text with the typed characters appended; anything not parsing to
-            // 1-99 is blocked.
-            e.Handled = !IsValid(((TextBox)sender).Text + e.Text);
+            // Checks the text with the typed characters in place of the selection, or at the
+            // caret; anything not parsing to 1-99 is blocked.
+            TextBox textBox = (TextBox)sender;
+            e.Handled = !IsValid(textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, e.Text));
         }
 
         public static bool IsValid(string str)
@@ -44,8 +45,9 @@ namespace NetworkConfigurator
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            // An empty box is ignored rather than parsed.
-            if (NumberOfNICsTextbox.Text.Length == 0) return;
+            // A box that IsValid refuses, such as an empty one or pasted letters, is ignored
+            // rather than parsed.
+            if (!IsValid(NumberOfNICsTextbox.Text)) return;
 
             int newNumberOfInterfaceCards = int.Parse(NumberOfNICsTextbox.Text);
             if (r.InterfaceCards.Count < newNumberOfInterfaceCards)
@@ -53,12 +55,13 @@ namespace NetworkConfigurator
                 for (int i = r.InterfaceCards.Count; i < newNumberOfInterfaceCards; ++i)
                 {
                     // Count grows with each Add, so Index matches position; growing 4 to 6 adds
-                    // Index 4 and 5 with IPs .5 and .6 and MACs ending 14 and 15.
+                    // Index 4 and 5 with IPs .5 and .6 and MACs ending 14 and 15. The last MAC
+                    // group is hexadecimal, so it keeps two digits: the eleventh card gets 1A.
                     r.InterfaceCards.Add(new NetworkInterfaceCard
                     {
                         Index = r.InterfaceCards.Count,
                         IPAddress = "192.168.0." + (r.InterfaceCards.Count + 1),
-                        MACAddress = "12:34:56:78:91:1" + r.InterfaceCards.Count,
+                        MACAddress = "12:34:56:78:91:" + (0x10 + r.InterfaceCards.Count).ToString("X2"),
                         PluggedLink = null
                     });
                 }
@@ -163,7 +166,13 @@ namespace NetworkConfigurator
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            // Closing is refused while the last edited field is invalid.
+            // Closing is refused while any field is invalid, not only the last edited one: the
+            // name and every card's addresses are checked again here.
+            IsFormValid = r.ControlName.Length > 0;
+            foreach (NetworkInterfaceCard nic in r.InterfaceCards)
+            {
+                IsFormValid &= IsValid(nic.IPAddress, NetworkInterfaceCard.IPAddressRegex) && IsValid(nic.MACAddress, NetworkInterfaceCard.MACAddressRegex);
+            }
             if (!IsFormValid)
             {
                 MessageBox.Show("Please fill in the form with valid information before closing the window.", "Invalid Form", MessageBoxButton.OK, MessageBoxImage.Error);

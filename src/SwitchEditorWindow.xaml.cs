@@ -61,8 +61,7 @@ namespace NetworkConfigurator
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            // IsFormValid guarantees the port text is non-empty. The preview handler only lets
-            // through text that parses, so Parse is not expected to throw here.
+            // IsFormValid guarantees the port text parses, pasted text included.
             if (!IsFormValid()) return;
             var temp1 = NumberOfPortsTextbox.Text;
             int n = Int32.Parse(temp1);
@@ -80,7 +79,7 @@ namespace NetworkConfigurator
                 MessageBox.Show(String.Format("There are {0} occupied ports. Unplug then and try again.", sw.NumberOfOccupiedPorts));
                 return;
             }
-            if (n > sw.NumberOfOccupiedPorts)
+            if (n >= sw.NumberOfOccupiedPorts)
             {
                 // Growing the list pads it with null entries, which stand for free ports, until it
                 // holds exactly n slots.
@@ -97,8 +96,7 @@ namespace NetworkConfigurator
                     sw.PortsList.RemoveRange(n, sw.PortsList.Count - n);
                 }
             }
-            // NumberOfPorts is set even when n equals the occupied count, in which case PortsList
-            // is not resized.
+            // PortsList now holds exactly n slots, as NumberOfPorts says.
             sw.NumberOfPorts = n;
             // IsFormValid has already checked the ID against mininetIDRegEx.
             sw.MininetID = MininetIDTextbox.Text;
@@ -124,7 +122,7 @@ namespace NetworkConfigurator
 
         private void NumberOfPortsTextbox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (NumberOfPortsTextbox.Text.Length == 0)
+            if (!IsValid(NumberOfPortsTextbox.Text))
             {
                 NumberOfPortsTextbox.BorderBrush = Brushes.Red;
                 return;
@@ -134,10 +132,10 @@ namespace NetworkConfigurator
 
         private void NumberOfPortsTextbox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // Validation runs on the text that would result from the new input, and rejected
-            // keystrokes are swallowed. This checks the current text plus the new text only, not
-            // the caret position, and pasted text is not checked here.
-            e.Handled = !IsValid(NumberOfPortsTextbox.Text + e.Text);
+            // Validation runs on the text that would result from the new input, which replaces
+            // the selection or goes in at the caret, and rejected keystrokes are swallowed. Pasted
+            // text is not checked here.
+            e.Handled = !IsValid(NumberOfPortsTextbox.Text.Remove(NumberOfPortsTextbox.SelectionStart, NumberOfPortsTextbox.SelectionLength).Insert(NumberOfPortsTextbox.SelectionStart, e.Text));
         }
 
         private bool IsFormValid()
@@ -147,7 +145,7 @@ namespace NetworkConfigurator
             {
                 return false;
             }
-            if (NumberOfPortsTextbox.Text.Length == 0)
+            if (!IsValid(NumberOfPortsTextbox.Text))
             {
                 return false;
             }
