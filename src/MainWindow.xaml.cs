@@ -110,8 +110,12 @@ namespace NetworkConfigurator
                     switch (messageBoxResult)
                     {
                         case MessageBoxResult.Yes:
-                            // After Yes, the file opens even if the save dialog was cancelled.
                             SaveConfiguration();
+                            // A cancelled save dialog leaves the design unsaved, so nothing opens.
+                            if (ConfigurationAreaControl.IsChanged)
+                            {
+                                break;
+                            }
                             if (parameter == "XML")
                             {
                                 OpenXMLConfiguration();
@@ -428,7 +432,7 @@ namespace NetworkConfigurator
             // are dropped.
             if (numbers.Length > 1)
             {
-                stringBuilder.Insert(0, numbers[numbers.Length - 2] + numbers[numbers.Length - 1]);
+                stringBuilder.Insert(0, numbers.ToString(numbers.Length - 2, 2));
             }
             else if (numbers.Length > 0)
             {
@@ -795,7 +799,11 @@ namespace NetworkConfigurator
                 {
                     case MessageBoxResult.Yes:
                         SaveConfiguration();
-                        Reset();
+                        // A cancelled save dialog leaves the design unsaved, so it is kept.
+                        if (!ConfigurationAreaControl.IsChanged)
+                        {
+                            Reset();
+                        }
                         break;
                     case MessageBoxResult.No:
                         Reset();
@@ -1318,8 +1326,9 @@ namespace NetworkConfigurator
                 switch (messageBoxResult)
                 {
                     case MessageBoxResult.Yes:
-                        // Cancelling the save dialog after Yes still lets the window close.
+                        // Cancelling the save dialog after Yes keeps the window open.
                         SaveConfiguration();
+                        e.Cancel = ConfigurationAreaControl.IsChanged;
                         break;
                     case MessageBoxResult.No:
                         break;
