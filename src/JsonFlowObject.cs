@@ -68,6 +68,9 @@ namespace NetworkConfigurator
 			// All static flows on the controller are cleared first, so the list given here becomes
 			// the full rule set. Flows from earlier calls that are not in the list are lost.
 			HttpResponseMessage response = await client.GetAsync(DeleteAllFlowsURI);
+			// A status the controller refuses throws HttpRequestException, so a failed push is not
+			// reported as a success.
+			response.EnsureSuccessStatusCode();
 			// Push flows according to Path
 			JsonFlowObject msg;
 			for (int i = 0; i < flows.Count; i++)
@@ -96,6 +99,7 @@ namespace NetworkConfigurator
 					// the path. Rule names include the flow index and switch ID, so each name is
 					// unique per call.
 					response = await client.PostAsJsonAsync(PostFlowsURI, msg as JsonARPFlowObject);
+					response.EnsureSuccessStatusCode();
 					msg = new JsonIPFlowObject()
 					{
 						MininetID = mininetID,
@@ -110,6 +114,7 @@ namespace NetworkConfigurator
 						EthType = "0x800"
 					};
 					response = await client.PostAsJsonAsync(PostFlowsURI, msg as JsonIPFlowObject);
+					response.EnsureSuccessStatusCode();
 					// The reverse rules swap in and out ports and the endpoint addresses, so
 					// replies follow the same path back.
 					if(flows[i].IsBidirectional)
@@ -127,6 +132,7 @@ namespace NetworkConfigurator
 							EthType = "0x806"
 						} as JsonARPFlowObject;
 						response = await client.PostAsJsonAsync(PostFlowsURI, msg as JsonARPFlowObject);
+						response.EnsureSuccessStatusCode();
 						msg = new JsonIPFlowObject()
 						{
 							MininetID = mininetID,
@@ -141,6 +147,7 @@ namespace NetworkConfigurator
 							EthType = "0x800"
 						};
 						response = await client.PostAsJsonAsync(PostFlowsURI, msg as JsonIPFlowObject);
+						response.EnsureSuccessStatusCode();
 					}
 				}
 			}

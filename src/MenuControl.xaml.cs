@@ -76,7 +76,8 @@ namespace NetworkConfigurator
             {
                 mainWindow.loadingSpinner.Visibility = Visibility.Hidden;
                 mainWindow.IsEnabled = true;
-                MessageBox.Show(ex.Message + "\n" + ex.InnerException.Message, "Flow pushing error.", MessageBoxButton.OK, MessageBoxImage.Error);
+                // A refused status has no inner exception, so only a failed connection adds a line.
+                MessageBox.Show(ex.Message + "\n" + ex.InnerException?.Message, "Flow pushing error.", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             catch (Exception)
             {
