@@ -188,7 +188,7 @@ namespace NetworkConfigurator
         {
             // A drag starts only if the button went down after the pointer entered; pressing
             // outside and sliding in does not start one.
-            if (Mouse.LeftButton == MouseButtonState.Pressed && mouseState == "Mouse is in and was NOT previously pressed.")
+            if (Mouse.LeftButton == MouseButtonState.Pressed && mouseState == MainWindow.MouseStateBeforeEnter)
             {
                 DataObject data = new DataObject();
 
@@ -236,7 +236,7 @@ namespace NetworkConfigurator
         private void Line_MouseMove(object sender, MouseEventArgs e)
         {
             // The whole link can be dragged only while neither end is attached to equipment.
-            if (Mouse.LeftButton == MouseButtonState.Pressed && mouseState == "Mouse is in and was NOT previously pressed." && IsStartConnected == false && IsEndConnected == false)
+            if (Mouse.LeftButton == MouseButtonState.Pressed && mouseState == MainWindow.MouseStateBeforeEnter && IsStartConnected == false && IsEndConnected == false)
             {
                 DataObject data = new DataObject();
 
@@ -255,15 +255,15 @@ namespace NetworkConfigurator
         {
             base.OnMouseEnter(e);
 
-            // The state string must match the literal compared in the MouseMove handlers exactly;
-            // any other value blocks dragging.
+            // The MouseMove handlers compare the state with MainWindow.MouseStateBeforeEnter; any
+            // other value blocks dragging.
             if (Mouse.LeftButton == MouseButtonState.Pressed)
             {
                 mouseState = "";
             }
             else
             {
-                mouseState = "Mouse is in and was NOT previously pressed.";
+                mouseState = MainWindow.MouseStateBeforeEnter;
             }
         }
 

@@ -63,7 +63,7 @@ namespace NetworkConfigurator
             {
                 // A drag starts only if the button was released when the mouse entered. Holding
                 // the button while moving in from outside does not start a drag.
-                if (this.mouseState == "Mouse is in and was NOT previously pressed.")
+                if (this.mouseState == MainWindow.MouseStateBeforeEnter)
                 {
                     DataObject data = new DataObject();
                     data.SetData("Object", this);
@@ -78,7 +78,7 @@ namespace NetworkConfigurator
             {
                 this.mouseState = "";
             }
-            else { this.mouseState = "Mouse is in and was NOT previously pressed."; }
+            else { this.mouseState = MainWindow.MouseStateBeforeEnter; }
         }
         protected override void OnGiveFeedback(GiveFeedbackEventArgs e)
         {
