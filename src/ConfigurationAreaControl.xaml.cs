@@ -313,7 +313,7 @@ namespace NetworkConfigurator
 						case "Router":
 							el.SetValue(Canvas.TopProperty, (double)el.GetValue(Canvas.TopProperty) + IncreaseSize);
 							break;
-						case "LinkControl":
+						case MainWindow.LinkControlName:
 							LinkControl linkctrl = el as LinkControl;
 							// Link ends attached to a device are not shifted here, since only
 							// loose ends are moved.
@@ -346,7 +346,7 @@ namespace NetworkConfigurator
 						case "Router":
 							el.SetValue(Canvas.LeftProperty, (double)el.GetValue(Canvas.LeftProperty) + IncreaseSize);
 							break;
-						case "LinkControl":
+						case MainWindow.LinkControlName:
 							LinkControl linkCtrl = el as LinkControl;
 							if (!linkCtrl.IsStartConnected)
 							{
@@ -418,7 +418,7 @@ namespace NetworkConfigurator
 						case "Router":
 							el.SetValue(Canvas.LeftProperty, (double)el.GetValue(Canvas.LeftProperty) - IncreaseSize);
 							break;
-						case "LinkControl":
+						case MainWindow.LinkControlName:
 							LinkControl linkCtrl = el as LinkControl;
 							if (!linkCtrl.IsStartConnected)
 							{
@@ -451,7 +451,7 @@ namespace NetworkConfigurator
 						case "Router":
 							el.SetValue(Canvas.TopProperty, (double)el.GetValue(Canvas.TopProperty) - IncreaseSize);
 							break;
-						case "LinkControl":
+						case MainWindow.LinkControlName:
 							LinkControl linkCtrl = el as LinkControl;
 							if (!linkCtrl.IsStartConnected)
 							{

@@ -248,7 +248,7 @@ namespace NetworkConfigurator
                 // Each link end bound to this control is unbound and pinned at its last position,
                 // shifted 60 down. Each further detached end moves another 15 to the right, so the
                 // ends do not stack.
-                if (x.GetType().Name == "LinkControl")
+                if (x.GetType().Name == MainWindow.LinkControlName)
                 {
                     LinkControl myx = x as LinkControl;
                     BindingExpression bindingX = myx.start.GetBindingExpression(Canvas.LeftProperty);
