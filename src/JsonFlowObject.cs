@@ -94,7 +94,7 @@ namespace NetworkConfigurator
 						Actions = "output=" + (flows[i].PathList[j+1].Item2 + 1),   // output port 2 on switch 1
 						ARPtpa = (flows[i].Destination as PC).InterfaceCard.IPAddress,
 						EthType = "0x806"
-					} as JsonARPFlowObject;
+					};
 					// Each switch gets ARP and IP rules, so that address resolution can also cross
 					// the path. Rule names include the flow index and switch ID, so each name is
 					// unique per call.
@@ -130,7 +130,7 @@ namespace NetworkConfigurator
 							Actions = "output=" + (flows[i].PathList[j].Item2 + 1),
 							ARPtpa = (flows[i].Source as PC).InterfaceCard.IPAddress,
 							EthType = "0x806"
-						} as JsonARPFlowObject;
+						};
 						response = await client.PostAsJsonAsync(PostFlowsURI, msg as JsonARPFlowObject);
 						response.EnsureSuccessStatusCode();
 						msg = new JsonIPFlowObject()

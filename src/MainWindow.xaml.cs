@@ -329,7 +329,7 @@ namespace NetworkConfigurator
                             break;
                         case "Switch":
                             Switch sw = (tc as Switch);
-                            (tc as Switch).NumberOfOccupiedPorts++;
+                            sw.NumberOfOccupiedPorts++;
                             sw.PortsList[lc.PortIndexStart] = lc;
                             break;
                         case "Router":
@@ -1075,7 +1075,7 @@ namespace NetworkConfigurator
                 // side.
                 if (configurationArea.DrawingArea.Width > newWidth && IsValidSize(DrawingAreaLeftRightSide, ((int)configurationArea.DrawingArea.Width - newWidth) / 2) == true)
                 {
-                    configurationArea.DrawingArea.Width = (int)newWidth;
+                    configurationArea.DrawingArea.Width = newWidth;
                     ConfigurationAreaControl.IsChanged = true;
                 }
                 else if (configurationArea.DrawingArea.Width >= newWidth)
@@ -1111,7 +1111,7 @@ namespace NetworkConfigurator
                                 break;
                         }
                     }
-                    configurationArea.DrawingArea.Width = (int)newWidth;
+                    configurationArea.DrawingArea.Width = newWidth;
                     ConfigurationAreaControl.IsChanged = true;
                 }
             }

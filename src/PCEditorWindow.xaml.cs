@@ -48,7 +48,7 @@ namespace NetworkConfigurator
                     }
                     else
                     {
-                        textbox.BorderBrush = (Brush)Brushes.Red;
+                        textbox.BorderBrush = Brushes.Red;
                         IsFormValid = false;
                     }
                     break;
@@ -60,7 +60,7 @@ namespace NetworkConfigurator
                     }
                     else
                     {
-                        textbox.BorderBrush = (Brush)Brushes.Red;
+                        textbox.BorderBrush = Brushes.Red;
                         IsFormValid = false;
                     }
                     break;
@@ -72,7 +72,7 @@ namespace NetworkConfigurator
                     }
                     else
                     {
-                        textbox.BorderBrush = (Brush)Brushes.Red;
+                        textbox.BorderBrush = Brushes.Red;
                         IsFormValid = false;
                     }
                     break;

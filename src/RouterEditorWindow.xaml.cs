@@ -119,7 +119,7 @@ namespace NetworkConfigurator
                     }
                     else
                     {
-                        textbox.BorderBrush = (Brush)Brushes.Red;
+                        textbox.BorderBrush = Brushes.Red;
                         IsFormValid = false;
                     }
                     break;
@@ -131,7 +131,7 @@ namespace NetworkConfigurator
                     }
                     else
                     {
-                        textbox.BorderBrush = (Brush)Brushes.Red;
+                        textbox.BorderBrush = Brushes.Red;
                         IsFormValid = false;
                     }
                     break;
@@ -143,7 +143,7 @@ namespace NetworkConfigurator
                     }
                     else
                     {
-                        textbox.BorderBrush = (Brush)Brushes.Red;
+                        textbox.BorderBrush = Brushes.Red;
                         IsFormValid = false;
                     }
                     break;
