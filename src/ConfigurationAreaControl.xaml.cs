@@ -194,7 +194,6 @@ namespace NetworkConfigurator
 			{
 				LinkControl linkCtrl;
 				Canvas canvas = sender as Canvas;
-				string[] formats = e.Data.GetFormats();
 
 				// Only the first data format decides how the drop is handled.
 				switch (e.Data.GetFormats()[0])

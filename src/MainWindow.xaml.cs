@@ -103,7 +103,6 @@ namespace NetworkConfigurator
 
             if (param == "XML" || param == "Mininet")
             {
-                var parameter = e.Parameter as string;
                 if (ConfigurationAreaControl.IsChanged == true)
                 {
                     var messageBoxResult = MessageBox.Show("Do you want to save changes?", "Network Configurator", MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
@@ -116,7 +115,7 @@ namespace NetworkConfigurator
                             {
                                 break;
                             }
-                            if (parameter == "XML")
+                            if (param == "XML")
                             {
                                 OpenXMLConfiguration();
                             }
@@ -126,7 +125,7 @@ namespace NetworkConfigurator
                             }
                             break;
                         case MessageBoxResult.No:
-                            if (parameter == "XML")
+                            if (param == "XML")
                             {
                                 OpenXMLConfiguration();
                             }
@@ -141,7 +140,7 @@ namespace NetworkConfigurator
                 }
                 else
                 {
-                    if (parameter == "XML")
+                    if (param == "XML")
                     {
                         OpenXMLConfiguration();
                     }
@@ -276,7 +275,6 @@ namespace NetworkConfigurator
                 {
                     String[] l = links[i].Split(':');
                     String[] ints1 = l[0].Split('-');
-                    String[] ints2 = l[1].Split('-');
 
                     LinkControl lc = new LinkControl()
                     {
@@ -289,7 +287,6 @@ namespace NetworkConfigurator
                         IsEndConnected = true
                     };
 
-                    // ints2 is never used. The end endpoint is parsed again into ints1 from l[1].
                     ints1 = l[1].Split('-');
 
                     lc.IDEnd = myAppIDEncoding[ints1[0]];
@@ -378,11 +375,11 @@ namespace NetworkConfigurator
                     LinkControl.SetMyOffset(lc);
                 }
             }
-            catch (IOException e)
+            catch (IOException)
             {
                 MessageBox.Show("An IO exception occured", "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 MessageBox.Show("An unknown exception occured.", "", MessageBoxButton.OK, MessageBoxImage.Error);
             }

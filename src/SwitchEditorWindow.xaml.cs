@@ -63,8 +63,7 @@ namespace NetworkConfigurator
         {
             // IsFormValid guarantees the port text parses, pasted text included.
             if (!IsFormValid()) return;
-            var temp1 = NumberOfPortsTextbox.Text;
-            int n = Int32.Parse(temp1);
+            int n = Int32.Parse(NumberOfPortsTextbox.Text);
             // A zero port count is refused outright. The preview handler already rejects a leading
             // minus sign when it is typed alone.
             if (n == 0)
