@@ -55,7 +55,7 @@ namespace NetworkConfigurator
 		{
 			// Code for encoding and decoding elements from flow configuration window
 			int numberOfElements = 0;
-			int numberOfPorts = 0;
+			int firstPortIndex = 0;
 			Dictionary<string, int> elementEncoding = new Dictionary<string, int>();
 			Dictionary<int, int> elementIndexesDecoding = new Dictionary<int, int>();
 
@@ -71,23 +71,23 @@ namespace NetworkConfigurator
 						break;
 					case "Switch":
 						Switch swt = item as Switch;
-						numberOfPorts = numberOfElements;
+						firstPortIndex = numberOfElements;
 						for (int i = 0; i < swt.NumberOfPorts; i++)
 						{
 							elementEncoding[swt.ID + ":" + i] = numberOfElements++;
 						}
 						// Keys the first port index of this device to one past its last, so the
 						// loop below can join every pair of ports inside the same device.
-						elementIndexesDecoding[numberOfPorts] = numberOfElements; // see removing elements from drawing area
+						elementIndexesDecoding[firstPortIndex] = numberOfElements; // see removing elements from drawing area
 						break;
 					case "Router":
 						Router router = item as Router;
-						numberOfPorts = numberOfElements;
+						firstPortIndex = numberOfElements;
 						for (int i = 0; i < router.InterfaceCards.Count; i++)
 						{
 							elementEncoding[router.ID + ":" + i] = numberOfElements++;
 						}
-						elementIndexesDecoding[numberOfPorts] = numberOfElements; // see removing elements from drawing area
+						elementIndexesDecoding[firstPortIndex] = numberOfElements; // see removing elements from drawing area
 						break;
 				}
 			}

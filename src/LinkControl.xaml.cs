@@ -558,20 +558,20 @@ namespace NetworkConfigurator
             RemoveFlows(flows);
 
             // A null binding means the end is free, so there is no equipment to update.
-            BindingExpression exp = start.GetBindingExpression(Canvas.LeftProperty);
+            BindingExpression startBinding = start.GetBindingExpression(Canvas.LeftProperty);
 
-            if (exp != null)
+            if (startBinding != null)
             {
-                ToolboxControl boundControl = exp.DataItem as ToolboxControl;
+                ToolboxControl boundControl = startBinding.DataItem as ToolboxControl;
 
                 RemoveMeFromEquipment(boundControl);
             }
 
-            BindingExpression exp1 = end.GetBindingExpression(Canvas.LeftProperty);
+            BindingExpression endBinding = end.GetBindingExpression(Canvas.LeftProperty);
 
-            if (exp1 != null)
+            if (endBinding != null)
             {
-                ToolboxControl boundControl = exp1.DataItem as ToolboxControl;
+                ToolboxControl boundControl = endBinding.DataItem as ToolboxControl;
 
                 RemoveMeFromEquipment(boundControl);
             }

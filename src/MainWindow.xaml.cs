@@ -274,28 +274,28 @@ namespace NetworkConfigurator
                 for (int i = 0; i < links.Count; i++)
                 {
                     String[] l = links[i].Split(':');
-                    String[] ints1 = l[0].Split('-');
+                    String[] endpoint = l[0].Split('-');
 
                     LinkControl lc = new LinkControl()
                     {
                         LinkName = "LINK " + i,
-                        IDStart = myAppIDEncoding[ints1[0]],
-                        PortIndexStart = int.Parse(ints1[1].Substring(3)) - 1,
+                        IDStart = myAppIDEncoding[endpoint[0]],
+                        PortIndexStart = int.Parse(endpoint[1].Substring(3)) - 1,
                         Bandwidth = 100,
                         UsedBandwidth = 0,
                         IsStartConnected = true,
                         IsEndConnected = true
                     };
 
-                    ints1 = l[1].Split('-');
+                    endpoint = l[1].Split('-');
 
-                    lc.IDEnd = myAppIDEncoding[ints1[0]];
-                    lc.PortIndexEnd = int.Parse(ints1[1].Substring(3)) - 1;
+                    lc.IDEnd = myAppIDEncoding[endpoint[0]];
+                    lc.PortIndexEnd = int.Parse(endpoint[1].Substring(3)) - 1;
 
-                    Binding startBind;
+                    Binding binding;
                     ToolboxControl tc = FindToolboxControlByID(lc.IDStart);
 
-                    startBind = new Binding()
+                    binding = new Binding()
                     {
                         Source = tc,
                         Path = new PropertyPath(Canvas.LeftProperty),
@@ -303,9 +303,9 @@ namespace NetworkConfigurator
                         Converter = new OffsetConverter(),
                         ConverterParameter = tc.Width / 2
                     };
-                    lc.start.SetBinding(Canvas.LeftProperty, startBind);
+                    lc.start.SetBinding(Canvas.LeftProperty, binding);
 
-                    startBind = new Binding()
+                    binding = new Binding()
                     {
                         Source = tc,
                         Path = new PropertyPath(Canvas.TopProperty),
@@ -313,7 +313,7 @@ namespace NetworkConfigurator
                         Converter = new OffsetConverter(),
                         ConverterParameter = tc.Height / 2
                     };
-                    lc.start.SetBinding(Canvas.TopProperty, startBind);
+                    lc.start.SetBinding(Canvas.TopProperty, binding);
 
                     // Dispatch is on the runtime type name. A subclass or renamed class would match no
                     // case and would never record the link.
@@ -336,7 +336,7 @@ namespace NetworkConfigurator
 
                     tc = FindToolboxControlByID(lc.IDEnd);
 
-                    startBind = new Binding()
+                    binding = new Binding()
                     {
                         Source = tc,
                         Path = new PropertyPath(Canvas.LeftProperty),
@@ -344,9 +344,9 @@ namespace NetworkConfigurator
                         Converter = new OffsetConverter(),
                         ConverterParameter = tc.Width / 2
                     };
-                    lc.end.SetBinding(Canvas.LeftProperty, startBind);
+                    lc.end.SetBinding(Canvas.LeftProperty, binding);
 
-                    startBind = new Binding()
+                    binding = new Binding()
                     {
                         Source = tc,
                         Path = new PropertyPath(Canvas.TopProperty),
@@ -354,7 +354,7 @@ namespace NetworkConfigurator
                         Converter = new OffsetConverter(),
                         ConverterParameter = tc.Height / 2
                     };
-                    lc.end.SetBinding(Canvas.TopProperty, startBind);
+                    lc.end.SetBinding(Canvas.TopProperty, binding);
 
                     switch (tc.GetType().Name)
                     {

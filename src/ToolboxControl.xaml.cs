@@ -251,9 +251,9 @@ namespace NetworkConfigurator
                 if (x.GetType().Name == MainWindow.LinkControlName)
                 {
                     LinkControl myx = x as LinkControl;
-                    BindingExpression bindingX = myx.start.GetBindingExpression(Canvas.LeftProperty);
-                    BindingExpression bindingY;
-                    if (bindingX != null && bindingX.DataItem == tc)
+                    BindingExpression startBinding = myx.start.GetBindingExpression(Canvas.LeftProperty);
+                    BindingExpression endBinding;
+                    if (startBinding != null && startBinding.DataItem == tc)
                     {
                         double left = Canvas.GetLeft(myx.start);
                         double top = Canvas.GetTop(myx.start);
@@ -267,8 +267,8 @@ namespace NetworkConfigurator
                         cnt++;
                     }
 
-                    bindingY = myx.end.GetBindingExpression(Canvas.LeftProperty);
-                    if (bindingY != null && bindingY.DataItem == tc)
+                    endBinding = myx.end.GetBindingExpression(Canvas.LeftProperty);
+                    if (endBinding != null && endBinding.DataItem == tc)
                     {
                         double left = Canvas.GetLeft(myx.end);
                         double top = Canvas.GetTop(myx.end);
