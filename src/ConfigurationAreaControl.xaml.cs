@@ -30,7 +30,7 @@ namespace NetworkConfigurator
 				typeof(double),
 				typeof(ConfigurationAreaControl),
 				new UIPropertyMetadata());
-		const float MaxThroughput = 1000;
+		public const float MaxThroughput = 1000;
 		public const int DistanceToBorder = 60;
 		public const int IncreaseSize = 500;
 		public double ZoomScale

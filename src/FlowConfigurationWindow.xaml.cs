@@ -296,8 +296,8 @@ namespace NetworkConfigurator
         {
             float result;
 
-            // Throughput is accepted only above 0 and up to 1000.
-            if (Single.TryParse(text, out result) && result > 0 && result <= 1_000)
+            // Throughput is accepted only above 0 and up to MaxThroughput, 1000.
+            if (Single.TryParse(text, out result) && result > 0 && result <= ConfigurationAreaControl.MaxThroughput)
             {
                 return true;
             }
